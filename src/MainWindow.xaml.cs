@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 
 using TCPAsm;
-using DateAsm;
-using PropertiesAsm;
 
 using System.Security.AccessControl;
 using System.Security.Cryptography;
@@ -26,7 +24,7 @@ namespace WpfApp1
         public MainWindow()
         {
             InitializeComponent();
-           
+            netstat();
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
