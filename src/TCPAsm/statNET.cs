@@ -31,12 +31,11 @@ namespace TCPAsm
         public statTCPROW_NET[] getstat_tcp()
         {
             int len = 0;
-            uint ret = GetExtendedTcpTable(IntPtr.Zero, ref len, false, 2, 5, 0);
-            while (ret == 122)
+            uint ret;
+            while ((ret = GetExtendedTcpTable(buf, ref len, false, 2, 5, 0)) == 122)
             {
                 Dispose();
                 buf = Marshal.AllocHGlobal(len);
-                ret = GetExtendedTcpTable(buf, ref len, false, 2, 5, 0);
             }
             if (ret != 0)
                 throw new Win32Exception((int)ret);
