@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Net;
@@ -45,6 +46,9 @@ namespace TCPAsm
         // A DWORD row count, then per row six DWORDs: state, local addr, local port, remote addr, remote port, PID.
         internal static statTCPROW_NET[] read_tcp(IntPtr table)
         {
+            Dictionary<int, string> names = new Dictionary<int, string>();
+            foreach (Process p in Process.GetProcesses())
+                names[p.Id] = p.ProcessName;
             int n = Marshal.ReadInt32(table);
             statTCPROW_NET[] rows = new statTCPROW_NET[n];
             for (int i = 0; i < n; i++)
@@ -58,14 +62,8 @@ namespace TCPAsm
                 r.RemoteAddr = new IPAddress((uint)Marshal.ReadInt32(row, 12)).ToString();
                 r.RemotePort = port(Marshal.ReadInt32(row, 16));
                 r.PID = Marshal.ReadInt32(row, 20);
-                try
-                {
-                    r.ProcessName = Process.GetProcessById(r.PID).ProcessName;
-                }
-                catch (ArgumentException)
-                {
-                    r.ProcessName = "";
-                }
+                string name;
+                r.ProcessName = names.TryGetValue(r.PID, out name) ? name : "";
                 rows[i] = r;
             }
             return rows;
