@@ -57,7 +57,6 @@ namespace WpfApp1
             string iret = "";
 
             stat = new statNET();
-            stat = new statNET();
 
             stattcp = stat.getstat_tcp();
 
