@@ -42,12 +42,12 @@ namespace WpfApp1
 
             // Values run 1 to 960, so register D0 receives 1 and the last of the 960 written
             // receives 960, overwriting the ten just shown.
-            ushort[] g300 = new ushort[960];     
+            ushort[] dat = new ushort[960];     
             for (int i = 0; i < 960; i++)
             {
-                g300[i] =(ushort) (i + 1);
+                dat[i] =(ushort) (i + 1);
             }
-            gx.WriteDeviceBlock2("D0", 960, g300);
+            gx.WriteDeviceBlock2("D0", 960, dat);
         }
         private void netstat()
         {
